@@ -83,15 +83,15 @@ namespace Intuit.Applications.TourPresenter
 
 		private void LogException(Exception exception)
 		{
+			System.Diagnostics.Trace.WriteLine(exception.ToString(), "QuickBaseClient");
 		}
 
         private static string StripStandardXmlHeader(string xml)
         {
             // remove the standard XML header
-            int lineEndPos = xml.IndexOf("\r\n");
-            // The header is taken to end at the first CRLF. With no CRLF, IndexOf returns -1 and
-            // the search for "<" starts at index -1, which throws; the search also assumes the
-            // next "<" opens the root element.
+            int lineEndPos = xml.IndexOf("?>");
+            // The header is taken to end at its "?>", whichever line ending follows it; the
+            // search assumes the next "<" opens the root element.
             int actionElementStartPos = xml.IndexOf("<", lineEndPos);
             xml = xml.Substring(actionElementStartPos, xml.Length - actionElementStartPos);
 

@@ -1,4 +1,8 @@
 using System;
+using System.Collections;
+using System.Configuration;
+using System.Reflection;
+
 namespace Intuit.Applications.TourPresenter
 {
     /// <summary>
@@ -54,6 +58,33 @@ namespace Intuit.Applications.TourPresenter
             string history = null,
             string version = null)
         {
+            TourPresenterMetricParams metricParams = new TourPresenterMetricParams();
+            metricParams.Product = product.ToString();
+            metricParams.CAN = CAN;
+            metricParams.TourType = tourType;
+            metricParams.Trigger = trigger;
+            metricParams.LastPage = lastPage;
+            metricParams.Year = year;
+            metricParams.DbId = dbId;
+            metricParams.History = history;
+            metricParams.Version = version;
+
+            // One field a member, named as the member is; the DbId names the table instead, and
+            // null values are left out.
+            SortedList fields = new SortedList();
+            foreach (FieldInfo member in typeof(TourPresenterMetricParams).GetFields())
+            {
+                if (member.Name != "DbId" && member.GetValue(metricParams) != null)
+                {
+                    fields.Add(member.Name, member.GetValue(metricParams));
+                }
+            }
+
+            QuickBaseClient client = new QuickBaseClient(
+                ConfigurationManager.AppSettings["QuickBaseUsername"],
+                ConfigurationManager.AppSettings["QuickBasePassword"],
+                ConfigurationManager.AppSettings["QuickBaseVirtualHost"]);
+            client.AddRecord(metricParams.DbId, fields);
         }
     }
 }

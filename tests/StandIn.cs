@@ -15,15 +15,24 @@ namespace TourPresenter.Tests
         public readonly string Url;
         private readonly QuickBaseServer.Server server;
 
-        public StandIn()
+        public StandIn() : this(FreePort())
+        {
+        }
+
+        public StandIn(int port)
+        {
+            Url = "http://127.0.0.1:" + port + "/";
+            server = new QuickBaseServer.Server(port, Username, Password, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tables.xml"));
+            server.Start();
+        }
+
+        private static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            server = new QuickBaseServer.Server(port, Username, Password, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tables.xml"));
-            server.Start();
+            return port;
         }
 
         public QuickBaseClient Client()

@@ -393,18 +393,29 @@ namespace Intuit.Applications.TourPresenter
     [XmlRoot("qdbapi")]
     public class DeleteFieldOutput : CommonApiOutput { }
 
-    [XmlRoot("qdbapi")]
-    public class FieldAddChoicesInput : CommonApiInput
+    /// <summary>
+    /// A field and the choices to add to it or remove from it.
+    /// </summary>
+    public abstract class FieldChoicesInput : CommonApiInput
     {
         public int fid;
         [XmlElement("choice")]
         public string[] choices;
-        public FieldAddChoicesInput() { }
-        public FieldAddChoicesInput(string ticket, string dbid, int fid, string[] choices) : base(ticket, dbid)
+
+        protected FieldChoicesInput() { }
+
+        protected FieldChoicesInput(string ticket, string dbid, int fid, string[] choices) : base(ticket, dbid)
         {
             this.fid = fid;
             this.choices = choices;
         }
+    }
+
+    [XmlRoot("qdbapi")]
+    public class FieldAddChoicesInput : FieldChoicesInput
+    {
+        public FieldAddChoicesInput() { }
+        public FieldAddChoicesInput(string ticket, string dbid, int fid, string[] choices) : base(ticket, dbid, fid, choices) { }
     }
 
     [XmlRoot("qdbapi")]
@@ -416,17 +427,10 @@ namespace Intuit.Applications.TourPresenter
     }
 
     [XmlRoot("qdbapi")]
-    public class FieldRemoveChoicesInput : CommonApiInput
+    public class FieldRemoveChoicesInput : FieldChoicesInput
     {
-        public int fid;
-        [XmlElement("choice")]
-        public string[] choices;
         public FieldRemoveChoicesInput() { }
-        public FieldRemoveChoicesInput(string ticket, string dbid, int fid, string[] choices) : base(ticket, dbid)
-        {
-            this.fid = fid;
-            this.choices = choices;
-        }
+        public FieldRemoveChoicesInput(string ticket, string dbid, int fid, string[] choices) : base(ticket, dbid, fid, choices) { }
     }
 
     [XmlRoot("qdbapi")]

@@ -13,8 +13,7 @@ namespace Intuit.Applications.TourPresenter.Utilities
         /// </summary>
         public static void StringNotNullOrEmpty(Expression<Func<string>> property)
         {
-            ObjectNotNull(property);
-            if (property.Compile()() == string.Empty)
+            if (ValueNotNull(property) == string.Empty)
             {
                 throw new ArgumentException(GetName(property) + " must not be empty.", GetName(property));
             }
@@ -25,10 +24,17 @@ namespace Intuit.Applications.TourPresenter.Utilities
         /// </summary>
         public static void ObjectNotNull<T>(Expression<Func<T>> property)
         {
-            if (property.Compile()() == null)
+            ValueNotNull(property);
+        }
+
+        private static T ValueNotNull<T>(Expression<Func<T>> property)
+        {
+            T value = property.Compile()();
+            if (value == null)
             {
                 throw new ArgumentNullException(GetName(property));
             }
+            return value;
         }
 
         private static string GetName(LambdaExpression property)

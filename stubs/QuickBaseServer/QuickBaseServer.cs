@@ -350,17 +350,16 @@ namespace QuickBaseServer
                     parser.SetDelimiters(",");
                     if ((string)request.Element("skipfirst") == "1") parser.ReadFields();
                     int input = 0, added = 0, updated = 0;
+                    int ridColumn = Array.IndexOf(clist, 3);
                     for (string[] row = parser.ReadFields(); row != null; row = parser.ReadFields(), input++)
                     {
-                        int ridColumn = Array.IndexOf(clist, 3);
                         record = ridColumn < 0 ? null : table.Records.FirstOrDefault(r => r.Values[3] == row[ridColumn]);
-                        if (record == null) added++; else updated++;
-                        record = record ?? AddRecord(table);
+                        if (record == null) { record = AddRecord(table); added++; }
+                        else { Touch(table, record); updated++; }
                         for (int column = 0; column < clist.Length && column < row.Length; column++)
                         {
                             SetValue(record, FieldOf(table, clist[column]), row[column]);
                         }
-                        Touch(table, record);
                     }
                     reply.Add(new XElement("num_recs_input", input), new XElement("num_recs_added", added), new XElement("num_recs_updated", updated));
                     break;

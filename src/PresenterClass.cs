@@ -127,6 +127,7 @@ namespace Intuit.Applications.TourPresenter
                     Configuration.TourPresenterMetricsDbId,
                     string.Join("\n", form.History.ToArray()),
                     form.Version);
+                form.Dispose();
 
                 //  Restore the calling window.
                 if (bValidWindowHandle)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Net;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Collections;
 using System.Xml.Serialization;
@@ -190,8 +191,9 @@ namespace Intuit.Applications.TourPresenter
 
         private static string ConvertDateTimeToQuickBaseTimeStamp(DateTime dateTime)
         {
-			// QuickBase can't consume a time stamp so we just send back a date
-			return dateTime.ToShortDateString();
+			// QuickBase can't consume a time stamp so we just send back a date, as MM/dd/yyyy
+			// whatever the process's culture
+			return dateTime.ToString("d", CultureInfo.InvariantCulture);
         }
 
 
@@ -203,17 +205,17 @@ namespace Intuit.Applications.TourPresenter
 
         private static string ConvertTimeSpanToQuickBaseTimeOfDay(TimeSpan timeSpan)
         {
-            // Days and milliseconds are dropped and parts are not zero-padded: 1 day 2 h 5 min 7 s
-            // becomes "2:5:7".
-            return timeSpan.Hours+":"+timeSpan.Minutes+":"+timeSpan.Seconds;
+            // Days count in the hours, milliseconds are dropped and parts are not zero-padded:
+            // 1 day 2 h 5 min 7 s becomes "26:5:7".
+            return (timeSpan.Days*24+timeSpan.Hours)+":"+timeSpan.Minutes+":"+timeSpan.Seconds;
         }
 
         internal static string ConvertDotNetObjectToQuickBaseString(Object value)
         {
             // string value used in query
             string quickBaseObjectAsString;
-            // The switch matches on the full type name. Double falls through to ToString, which
-            // uses the current culture, so a decimal comma can appear. A null value throws here.
+            // The switch matches on the full type name. Double falls through to ToString in the
+            // invariant culture, so the decimal point is always a dot. A null value throws here.
             switch (value.GetType().ToString())
             {
                 case "System.Boolean":
@@ -227,7 +229,7 @@ namespace Intuit.Applications.TourPresenter
                     break;
                 case "System.Double":
                 default:
-                    quickBaseObjectAsString = value.ToString();
+                    quickBaseObjectAsString = Convert.ToString(value, CultureInfo.InvariantCulture);
                     break;
             }
             return quickBaseObjectAsString;
@@ -350,8 +352,8 @@ namespace Intuit.Applications.TourPresenter
 
         /// <summary>
         /// Used where only the field type is known: known field types are mapped to a base type and
-        /// passed to the three-argument overload. Numeric becomes float, which has only about seven
-        /// significant digits, and unlisted types stay as the raw string.
+        /// passed to the three-argument overload. Numeric becomes double, read in the invariant
+        /// culture, and unlisted types stay as the raw string.
         /// </summary>
         private static Object GetDotNetObject(string fieldType, string value)
         {
@@ -361,7 +363,7 @@ namespace Intuit.Applications.TourPresenter
             switch (fieldType.ToLower())
             {
                 case "numeric":
-                    dotNetObject = float.Parse(value);
+                    dotNetObject = double.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case "checkbox":
                     dotNetObject = GetDotNetObject(fieldType, "bool", value);

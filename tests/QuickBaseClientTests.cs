@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Intuit.Applications.TourPresenter;
 using Xunit;
@@ -139,9 +140,25 @@ namespace TourPresenter.Tests
         [Fact]
         public void QueriesAndRecordInfoGiveTypedValues()
         {
+            // A non-US culture must change neither the values sent nor the values read.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                QueriesAndRecordInfoGiveTypedValuesInCulture();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        private void QueriesAndRecordInfoGiveTypedValuesInCulture()
+        {
             string dbid = NewTable("Name", "text", "Amount", "float", "Paid", "checkbox", "Due", "date", "Length", "duration");
-            DateTime due = new DateTime(2026, 12, 24);
-            int rid = client.AddRecord(dbid, new SortedList { { "Name", "a" }, { "Amount", 2.5 }, { "Paid", true }, { "Due", due }, { "Length", TimeSpan.FromMinutes(90) } });
+            DateTime due = new DateTime(2026, 12, 5);
+            TimeSpan length = new TimeSpan(1, 1, 30, 0);
+            int rid = client.AddRecord(dbid, new SortedList { { "Name", "a" }, { "Amount", 12345678.25 }, { "Paid", true }, { "Due", due }, { "Length", length } });
             client.AddRecord(dbid, new SortedList { { "Name", "b" } });
             client.AddRecord(dbid, new SortedList { { "Name", "c" } });
 
@@ -157,12 +174,12 @@ namespace TourPresenter.Tests
             client.DoQuery(dbid, 1, out table);
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal(true, table.Rows.Find(rid)["Paid"]);
-            Assert.Equal(TimeSpan.FromMinutes(90), table.Rows.Find(rid)["Length"]);
+            Assert.Equal(length, table.Rows.Find(rid)["Length"]);
             Assert.Equal(33, ErrorCode(() => client.DoQuery(dbid, "{6.EX.a}", out table)));
 
             FieldData[] data;
             client.GetRecordInfo(dbid, rid, out data);
-            Assert.Equal(2.5f, data.Single(d => d.fid == 7).valueAsObject);
+            Assert.Equal(12345678.25, data.Single(d => d.fid == 7).valueAsObject);
             Assert.Equal(due, data.Single(d => d.fid == 9).valueAsObject);
 
             DateTime lastRecModTime, lastModifiedTime, createdTime, lastAccessTime;

@@ -500,11 +500,11 @@ namespace QuickBaseServer
                     case "date":
                     case "timestamp":
                         long stamp;
-                        text = long.TryParse(text, out stamp) ? text : ((long)(DateTime.SpecifyKind(DateTime.Parse(text), DateTimeKind.Utc) - Epoch).TotalMilliseconds).ToString();
+                        text = long.TryParse(text, out stamp) ? text : ((long)(DateTime.SpecifyKind(DateTime.Parse(text, CultureInfo.InvariantCulture), DateTimeKind.Utc) - Epoch).TotalMilliseconds).ToString();
                         break;
                     case "timeofday":
                     case "duration":
-                        text = text.Contains(":") ? ((long)TimeSpan.Parse(text).TotalMilliseconds).ToString() : text;
+                        text = text.Contains(":") ? (text.Split(':').Aggregate(0L, (total, part) => total * 60 + long.Parse(part)) * 1000).ToString() : text;
                         break;
                 }
             }

@@ -640,8 +640,8 @@ namespace Intuit.Applications.TourPresenter
 					// InvalidCastException here.
 					arrayList.Add(new FidAndValue((int) dictionaryEntry.Key, dictionaryEntry.Value));
 				}
-				EditRecordInput addRecordInput = new EditRecordInput(_ticket, dbid, recordid, (FidAndValue[]) arrayList.ToArray(typeof(FidAndValue)), ignoreError, update_id);
-                string outputAsXml = PostInputToQuickBase(addRecordInput);
+				EditRecordInput editRecordInput = new EditRecordInput(_ticket, dbid, recordid, (FidAndValue[]) arrayList.ToArray(typeof(FidAndValue)), ignoreError, update_id);
+                string outputAsXml = PostInputToQuickBase(editRecordInput);
                 EditRecordOutput editRecordOutput = (EditRecordOutput) ConvertXmlToObject(outputAsXml, typeof(EditRecordOutput));
                 ThrowIfError(editRecordOutput);
                 num_fields_changed = editRecordOutput.num_fields_changed;

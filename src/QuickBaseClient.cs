@@ -126,10 +126,9 @@ namespace Intuit.Applications.TourPresenter
 
         private Object ConvertXmlToObject(string xmlString, Type objectType)
         {
-            Object obj = System.Activator.CreateInstance(objectType);
             StringReader stringReader = new StringReader(xmlString);
             XmlSerializer xmlSerializer = new XmlSerializer(objectType);
-            obj = xmlSerializer.Deserialize(stringReader);
+            Object obj = xmlSerializer.Deserialize(stringReader);
             stringReader.Close();
             return obj;
         }
@@ -564,7 +563,7 @@ namespace Intuit.Applications.TourPresenter
 							// the n-th column. A record whose values are not in field order, or
 							// that has more values than there are fields, converts with the wrong
 							// type or indexes past the end.
-							Field field = (Field)doQueryOutputStructured.tableStructured.fieldCollection.fields[colIndex];
+							Field field = doQueryOutputStructured.tableStructured.fieldCollection.fields[colIndex];
 							string fieldType = field.GetAttributeValueByName("field_type");
 							string baseType = field.GetAttributeValueByName("base_type");
 							value = GetDotNetObject(fieldType, baseType, value.ToString());
